@@ -90,14 +90,18 @@ namespace UpdateDotNetConfig
             XmlNodeList lists = xmlDoc.SelectNodes(xpath);
 
             XmlNode parentNode = lists.Item(0);
-            // ImportNode with deep set to false copies the element and its attributes but not its
-            // child nodes.
-            parentNode.AppendChild(xmlDoc.ImportNode(insertNode, false));
+            // ImportNode with deep set to true copies the element with its attributes and child
+            // nodes.
+            parentNode.AppendChild(xmlDoc.ImportNode(insertNode, true));
         }
 
         public void RemoveNode(string xpath, XmlNode node)
         {
+            XmlNodeList lists = xmlDoc.SelectNodes(xpath);
 
+            XmlNode parentNode = lists.Item(0);
+            // existingNode must be a child of this parent, as in ReplaceNode.
+            parentNode.RemoveChild(existingNode);
         }
 
         public void ReplaceNode(string xpath, XmlNode replaceNode)
@@ -107,7 +111,7 @@ namespace UpdateDotNetConfig
             XmlNode parentNode = lists.Item(0);
             // existingNode must be a child of this parent, which holds only right after a
             // successful findEntry with the same xpath.
-            parentNode.ReplaceChild(xmlDoc.ImportNode(replaceNode, false), existingNode);
+            parentNode.ReplaceChild(xmlDoc.ImportNode(replaceNode, true), existingNode);
         }
 
         public void Save()

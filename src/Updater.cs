@@ -83,9 +83,16 @@ namespace UpdateDotNetConfig
 
                         // findEntry records the matched node, which ReplaceNode needs as the child
                         // to swap, so the two calls must stay in this order.
+                        // With the action remove, a matched entry is removed and an unmatched
+                        // one is left alone.
                         if (configuration.findEntry(xpath, nameAttr.Value) == false)
                         {
-                            configuration.AddNode(xpath, fragmentNode);
+                            if (action != "remove")
+                                configuration.AddNode(xpath, fragmentNode);
+                        }
+                        else if (action == "remove")
+                        {
+                            configuration.RemoveNode(xpath, fragmentNode);
                         }
                         else
                         {

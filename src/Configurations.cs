@@ -61,6 +61,7 @@ namespace UpdateDotNetConfig
             if (regKey != null)
             {
                 string installRoot = (string)regKey.GetValue(ValueInstallRoot);
+                regKey.Close();
 
                 // installRoot is the Framework folder itself, so its parent is searched to also
                 // find sibling folders such as Framework64.

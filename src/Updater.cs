@@ -55,9 +55,13 @@ namespace UpdateDotNetConfig
                 foreach (XmlNode fragmentNode in fragmentNodes)
                 {
                     XmlAttributeCollection attributes = fragmentNode.Attributes;
-                    // A child without a name attribute leaves nameAttr null, and reading its Value
-                    // throws.
+                    // A comment or a child without a name attribute matches no entry, so it is
+                    // skipped.
+                    if (attributes == null)
+                        continue;
                     XmlAttribute nameAttr = (XmlAttribute)attributes.GetNamedItem("name");
+                    if (nameAttr == null)
+                        continue;
 
                     // The target is reopened from disk on every pass, so earlier saves are seen by
                     // later fragment nodes.

@@ -93,6 +93,9 @@ namespace UpdateDotNetConfig.Tests
         {
             PointRegistryAtFramework();
             string oldConfig = File.ReadAllText(MachineConfig("Framework", "v1.1.4322"));
+            // A comment and a child without a name are skipped, and the entries around them merged.
+            File.WriteAllText(Path.Combine(root, "fragments", "trace.xml"), "<configuration><system.web><httpModules>" +
+                "<add name=\"Trace\" /><!-- note --><clear /><add name=\"Last\" /></httpModules></system.web></configuration>");
             string output;
 
             Assert.Equal(0, Run(out output, "/fragments:" + Path.Combine(root, "fragments"), "/action:add"));
@@ -106,6 +109,7 @@ namespace UpdateDotNetConfig.Tests
             XmlNode v4 = Modules("Framework64", "v4.0.30319");
             Assert.NotNull(v4.SelectSingleNode("add[@name='Session']"));
             Assert.NotNull(v4.SelectSingleNode("add[@name='SampleModule']/filter"));
+            Assert.Equal(4, v4.ChildNodes.Count);
             Assert.Equal(oldConfig, File.ReadAllText(MachineConfig("Framework", "v1.1.4322")));
         }
 

@@ -65,10 +65,10 @@ namespace UpdateDotNetConfig
 
                     // The target is reopened from disk on every pass, so earlier saves are seen by
                     // later fragment nodes.
-                    foreach (object targetPath in arrList)
+                    foreach (string targetPath in arrList)
                     {
                         // Open the next machine.config configuration to update.
-                        Configuration configuration = new Configuration((string)targetPath);
+                        Configuration configuration = new Configuration(targetPath);
 
                         string path = null;
                         // Index 0 is the root element, which every target already has, so creation

@@ -24,13 +24,13 @@ namespace UpdateDotNetConfig
         /// </summary>
         public bool findEntry(string xpath, string name)
         {
-            XmlNodeList machineNodeLists = xmlDoc.SelectNodes(xpath);
+            XmlNodeList parentNodes = xmlDoc.SelectNodes(xpath);
 
             XmlNodeList machineNodes;
 
-            if (machineNodeLists.Count > 0)
+            if (parentNodes.Count > 0)
             {
-                machineNodes = machineNodeLists.Item(0).ChildNodes;
+                machineNodes = parentNodes.Item(0).ChildNodes;
             }
             else
             {
@@ -68,9 +68,9 @@ namespace UpdateDotNetConfig
         public void CreateElement(string elementToCreate, string parentElement,
             string parentXPath)
         {
-            XmlNodeList lists = xmlDoc.SelectNodes(parentXPath);
+            XmlNodeList nodes = xmlDoc.SelectNodes(parentXPath);
 
-            XmlNode nodeParent = lists.Item(0);
+            XmlNode nodeParent = nodes.Item(0);
             XmlNode domEl = xmlDoc.CreateNode(XmlNodeType.Element, elementToCreate, "");
             nodeParent.AppendChild(domEl);
         }
@@ -87,9 +87,9 @@ namespace UpdateDotNetConfig
 
         public void AddNode(string xpath, XmlNode insertNode)
         {
-            XmlNodeList lists = xmlDoc.SelectNodes(xpath);
+            XmlNodeList nodes = xmlDoc.SelectNodes(xpath);
 
-            XmlNode parentNode = lists.Item(0);
+            XmlNode parentNode = nodes.Item(0);
             // ImportNode with deep set to true copies the element with its attributes and child
             // nodes.
             parentNode.AppendChild(xmlDoc.ImportNode(insertNode, true));
@@ -97,18 +97,18 @@ namespace UpdateDotNetConfig
 
         public void RemoveNode(string xpath, XmlNode node)
         {
-            XmlNodeList lists = xmlDoc.SelectNodes(xpath);
+            XmlNodeList nodes = xmlDoc.SelectNodes(xpath);
 
-            XmlNode parentNode = lists.Item(0);
+            XmlNode parentNode = nodes.Item(0);
             // existingNode must be a child of this parent, as in ReplaceNode.
             parentNode.RemoveChild(existingNode);
         }
 
         public void ReplaceNode(string xpath, XmlNode replaceNode)
         {
-            XmlNodeList lists = xmlDoc.SelectNodes(xpath);
+            XmlNodeList nodes = xmlDoc.SelectNodes(xpath);
 
-            XmlNode parentNode = lists.Item(0);
+            XmlNode parentNode = nodes.Item(0);
             // existingNode must be a child of this parent, which holds only right after a
             // successful findEntry with the same xpath.
             parentNode.ReplaceChild(xmlDoc.ImportNode(replaceNode, true), existingNode);
